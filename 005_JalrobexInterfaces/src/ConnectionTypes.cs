@@ -1,0 +1,14 @@
+namespace Jalrobex.Interfaces
+{
+    /// <summary>
+    /// Declared in ConnectionMode.cs but named ConnectionTypes.
+    /// </summary>
+    public enum ConnectionTypes 
+    { 
+        Serial, 
+        Ethernet, 
+        WiFi, 
+        USB_HID, 
+        Simulator
+    }
+}
