@@ -1,4 +1,3 @@
-using ASCOM.Common.DeviceInterfaces;
 using ASCOM.DeviceInterface;
 using Jalrobex.Interfaces;
 using Jalrobex.Windows;

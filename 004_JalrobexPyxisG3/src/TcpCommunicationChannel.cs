@@ -101,6 +101,11 @@ namespace Jalrobex.Pyxis.G3
                     rxState = new ReceiveStateObject();
                     rxState.rxSocket = Socket;
                 }
+                else
+                {
+                    // The device closed the connection; receiving again would return at once, forever.
+                    IsOpen = false;
+                }
             }
             catch (SocketException sEx)
             {

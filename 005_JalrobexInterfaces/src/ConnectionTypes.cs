@@ -9,6 +9,7 @@ namespace Jalrobex.Interfaces
         Ethernet, 
         WiFi, 
         USB_HID, 
-        Simulator
+        Simulator,
+        PyxisLE
     }
 }

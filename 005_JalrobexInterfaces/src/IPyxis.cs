@@ -1,4 +1,4 @@
-using ASCOM.Standard.Interfaces;
+using ASCOM.DeviceInterface;
 using System;
 
 namespace Jalrobex.Interfaces

@@ -1,4 +1,4 @@
-using ASCOM.Standard.Interfaces;
+using ASCOM.DeviceInterface;
 
 namespace Jalrobex.Interfaces
 {
