@@ -169,17 +169,17 @@ namespace Pyxis.Alpaca.Pages
 
 		private void DisplayError(string message)
 		{
-			toastService.ShowError(message, "");
+			toastService.ShowError(message);
 		}
 
 		private void DisplayWarning(string message)
 		{
-			toastService.ShowWarning(message, "");
+			toastService.ShowWarning(message);
 		}
 
 		private void DisplaySuccess(string message)
 		{
-			toastService.ShowSuccess(message, "");
+			toastService.ShowSuccess(message);
 		}
 	}
 }

@@ -9,9 +9,6 @@ using Jalrobex.Interfaces;
 using Pyxis.DeviceManager;
 using Jalrobex.Pyxis.G3;
 using System.IO.Ports;
-using ASCOM.Standard.Exceptions;
-using ASCOM.Standard.Core.Exceptions;
-using EvvoMex.CommonUtilities.Exceptions;
 using System.Timers;
 using Microsoft.AspNetCore.Components.Web;
 
@@ -269,7 +266,7 @@ namespace Pyxis.Alpaca.Pages
 
         private IPyxis Rotator
         {
-            get { return Controllers.DeviceManager.GetRotator(Index); }
+            get { return PyxisManager.GetRotator(Index); }
         }
 
         // Called from a task to ensure the webpage doesn't hang if its busy.

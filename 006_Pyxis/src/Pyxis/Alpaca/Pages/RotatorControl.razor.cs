@@ -10,7 +10,7 @@ using Blazored.Toast.Services;
 using Jalrobex.Interfaces;
 using System.Timers;
 using System.Threading;
-using DeviceManager = Pyxis.Alpaca.Controllers.DeviceManager;
+using Pyxis.DeviceManager;
 using Pyxis.Alpaca.Data;
 
 namespace Pyxis.Alpaca.Pages
@@ -588,7 +588,7 @@ namespace Pyxis.Alpaca.Pages
         }
 
         // ----------------------
-        IPyxis Rotator { get { return DeviceManager.GetRotator(Index); } }
+        IPyxis Rotator { get { return PyxisManager.GetRotator(Index); } }
         /// <summary>
         /// Setting Connected runs inside Task.Run so a slow connect does not block the circuit's
         /// thread. DuringConnect is set before the first await, so the render after the click
@@ -625,7 +625,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error connecting. Message is: " + ex.Message, "");
+                toastService.ShowError("Error connecting. Message is: " + ex.Message);
 
             }
             finally
@@ -642,7 +642,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error connecting. Message is: " + ex.Message, "");
+                toastService.ShowError("Error connecting. Message is: " + ex.Message);
             }
 
         }
@@ -663,7 +663,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error moving. Message is: " + e.Message, "");
+                toastService.ShowError("Error moving. Message is: " + e.Message);
             }
         }
 
@@ -685,7 +685,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error Syncing. Message is: " + e.Message, "");
+                toastService.ShowError("Error Syncing. Message is: " + e.Message);
             }
         }
         /// <summary>
@@ -705,7 +705,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error Syncing. Message is: " + e.Message, "");
+                toastService.ShowError("Error Syncing. Message is: " + e.Message);
             }
         }
 
@@ -724,7 +724,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error moving. Message is: " + e.Message, "");
+                toastService.ShowError("Error moving. Message is: " + e.Message);
             }
         }
         void Move_Out()
@@ -738,7 +738,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error moving. Message is: " + e.Message, "");
+                toastService.ShowError("Error moving. Message is: " + e.Message);
             }
         }
         void Halt()
@@ -752,7 +752,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error halting. Message is: " + e.Message, "");
+                toastService.ShowError("Error halting. Message is: " + e.Message);
             }
         }
 
@@ -768,7 +768,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error moving. Message is: " + e.Message, "");
+                toastService.ShowError("Error moving. Message is: " + e.Message);
             }
         }
 
@@ -783,7 +783,7 @@ namespace Pyxis.Alpaca.Pages
             }
             catch (Exception e)
             {
-                toastService.ShowError("Error Syncing. Message is: " + e.Message, "");
+                toastService.ShowError("Error Syncing. Message is: " + e.Message);
             }
         }
         /// <summary>
@@ -804,7 +804,7 @@ namespace Pyxis.Alpaca.Pages
 
         public void DisplayError(string error)
         {
-            toastService.ShowError(error, "");
+            toastService.ShowError(error);
         }
     }
 }
