@@ -131,7 +131,7 @@ namespace AltAzEngine
                 {
                     // While compensating, an error under 6 steps is reported as not moving, even
                     // though the rotator is making small tracking corrections.
-                    if (ErrorInSteps < 6.0 && Rotator.IsMoving)
+                    if (Math.Abs(ErrorInSteps) < 6.0 && Rotator.IsMoving)
                     {
                         return false;
                     }

@@ -79,10 +79,10 @@ namespace ASCOM.CalsaTec
             checkBoxAltAzMode.Checked = SharedResources.AltAzMode(InstanceID);
             switch (myRotator?.Model)
             {
-                case Jalrobex.Interfaces.PyxisModels.Gemini1:
+                case Jalrobex.Interfaces.PyxisModels.PyxisG1:
                     panelSettings.Controls.Add(new PyxisG1Control(InstanceID) { Margin = new System.Windows.Forms.Padding(3) });
                     break;
-                case Jalrobex.Interfaces.PyxisModels.Gemini3:
+                case Jalrobex.Interfaces.PyxisModels.PyxisG3:
                     panelSettings.Controls.Add(new ASCOM.CalsaTec.G3Control(InstanceID) { Margin = new System.Windows.Forms.Padding(3) });
                     break;
                 case Jalrobex.Interfaces.PyxisModels.PyxisLE:
@@ -245,10 +245,10 @@ namespace ASCOM.CalsaTec
             {
                 default:
                     break;
-                case Jalrobex.Interfaces.PyxisModels.Gemini1:
+                case Jalrobex.Interfaces.PyxisModels.PyxisG1:
                     radioButtonSerial.Checked = true;
                     break;
-                case Jalrobex.Interfaces.PyxisModels.Gemini3:
+                case Jalrobex.Interfaces.PyxisModels.PyxisG3:
                     if (((myRotator as Jalrobex.Pyxis.G3.Rotator).ConnectionMode == Jalrobex.Interfaces.ConnectionTypes.Ethernet))
                     {
                         radioButtonEthernet.Checked = true;
@@ -260,9 +260,6 @@ namespace ASCOM.CalsaTec
                     break;
                 case Jalrobex.Interfaces.PyxisModels.PyxisLE:
                     radioButtonPyxisLE.Checked = true;
-                    break;
-                case Jalrobex.Interfaces.PyxisModels.Gemini:
-                    radioButtonEthernet.Checked = true;
                     break;
             }
         }
@@ -341,7 +338,7 @@ namespace ASCOM.CalsaTec
             RefreshConnectStrings();
         }
 
-        private Jalrobex.Interfaces.ConnectionTypes ConnectionMode => (radioButtonSerial.Checked ? Jalrobex.Interfaces.ConnectionTypes.Serial : radioButtonEthernet.Checked ? Jalrobex.Interfaces.ConnectionTypes.Ethernet : radioButtonPyxisLE.Checked ? Jalrobex.Interfaces.ConnectionTypes.SerialShortData : throw new ArgumentNullException());
+        private Jalrobex.Interfaces.ConnectionTypes ConnectionMode => (radioButtonSerial.Checked ? Jalrobex.Interfaces.ConnectionTypes.Serial : radioButtonEthernet.Checked ? Jalrobex.Interfaces.ConnectionTypes.Ethernet : radioButtonPyxisLE.Checked ? Jalrobex.Interfaces.ConnectionTypes.PyxisLE : throw new ArgumentNullException());
 
         private string ConnectionString
         {
@@ -353,9 +350,9 @@ namespace ASCOM.CalsaTec
                         return comboBoxSerial.Text;
                     case Jalrobex.Interfaces.ConnectionTypes.Ethernet:
                         return comboBoxEthernet.Text;
-                    case Jalrobex.Interfaces.ConnectionTypes.Fake:
+                    case Jalrobex.Interfaces.ConnectionTypes.Simulator:
                         throw new NotSupportedException();
-                    case Jalrobex.Interfaces.ConnectionTypes.SerialShortData:
+                    case Jalrobex.Interfaces.ConnectionTypes.PyxisLE:
                         return comboBoxPyxisLE.Text;
                     default: throw new NotSupportedException();
                 }

@@ -1,16 +1,12 @@
 using ASCOM.DeviceInterface;
 using ASCOM.CalsaTec.Properties;
-using Pyxis.ComponentFirmware;
-using Pyxis.Interfaces;
 using System;
 using System.Collections;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
-using WinBasics;
 using Jalrobex.Interfaces;
-using Pyxis.Struct;
-using Settings = ASCOM.CalsaTec.Properties.Settings;
+using EvvoMex.Utilities;
 using Pyxis.DeviceManager;
 using System.Diagnostics;
 using System.Windows.Forms;
