@@ -21,13 +21,14 @@ namespace ASCOM.CalsaTec
         internal AltAzInstance(int instanceID)
         {
             this.instanceID = instanceID;
+            // Before the engine, whose thread starts at once and asks for the telescope too.
+            ConnectTelescope();
             AltAzCore = new CoreInstance(() => PyxisManager.GetRotator(instanceID), () => SharedResources.GetTelescope(instanceID))
             {
                 ReverseDerotation = SharedResources.ReverseDerotation(instanceID),
                 CorrectForSlews = SharedResources.CorrectForSlews(instanceID),
                 UsePWCalculation = SharedResources.UsePW4Data(instanceID),
             };
-            ConnectTelescope();
         }
 
         private void ConnectTelescope()

@@ -145,6 +145,26 @@ public class HubTests
         }
     }
 
+    [Fact]
+    public void HubWindowFindsTheLEBySerialNumberAndSavesItsSettings()
+    {
+        using (new Simulator("--model LE --serial " + Simulator.Port + " --serial-number 777"))
+        using (var window = new InterfaceSetup(0))
+        {
+            window.Show();
+            var setup = (PyxisSetupControl)window.Controls[0];
+            Find<RadioButton>(setup, "radioButtonPyxisLE").Checked = true;
+            Assert.Equal("777", Find<ComboBox>(setup, "comboBoxPyxisLE").Text);
+            setup.ButtonConnect_Click(null, EventArgs.Empty);
+            var rotator = (Jalrobex.Pyxis.LE.Rotator)PyxisManager.GetRotator(0);
+            var settings = (PyxisLEControl)Find<Panel>(setup, "panelSettings").Controls[0];
+            settings.Controls[0].Controls.OfType<NumericUpDown>().First().Value = 20;
+            Find<Button>(settings, "buttonSave").PerformClick();
+            Assert.Equal(20, rotator.BacklashSteps);
+            rotator.Connected = false;
+        }
+    }
+
     /// <summary>
     /// Presses the given button of the next message box with the given title, as a user would.
     /// </summary>

@@ -12,11 +12,6 @@ using Xunit;
 
 public class DeviceTests
 {
-    /// <summary>
-    /// The serial port the test runner makes visible to SerialPort.GetPortNames (see tests/run).
-    /// </summary>
-    public const string Port = "/dev/ttyUSB9";
-
     public static void WaitWhileMoving(IPyxis rotator)
     {
         var clock = Stopwatch.StartNew();
@@ -107,9 +102,9 @@ public class DeviceTests
     [InlineData("G3", typeof(Jalrobex.Pyxis.G3.Rotator))]
     public void SerialGivesTheModelThatAnswersOnThePort(string model, Type driver)
     {
-        using (new Simulator("--model " + model + " --serial " + Port))
+        using (new Simulator("--model " + model + " --serial " + Simulator.Port))
         {
-            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Port);
+            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Simulator.Port);
             Assert.IsType(driver, PyxisManager.GetRotator(0));
             ConnectMoveAndSync(PyxisManager.GetRotator(0));
             PyxisManager.GetRotator(0).Connected = false;
@@ -119,9 +114,9 @@ public class DeviceTests
     [Fact]
     public void G1OverSerialKeepsItsStepTime()
     {
-        using (new Simulator("--model G1 --serial " + Port))
+        using (new Simulator("--model G1 --serial " + Simulator.Port))
         {
-            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Port);
+            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Simulator.Port);
             var rotator = (Jalrobex.Pyxis.G1.Rotator)PyxisManager.GetRotator(0);
             rotator.Connected = true;
             Assert.Equal(Jalrobex.Pyxis.G1.DeviceTypes.PYXISG1_2INCH, rotator.DeviceType);
@@ -135,7 +130,7 @@ public class DeviceTests
     [Fact]
     public void LEIsFoundBySerialNumberOnTheSerialPorts()
     {
-        using (new Simulator("--model LE --serial " + Port + " --serial-number 4242"))
+        using (new Simulator("--model LE --serial " + Simulator.Port + " --serial-number 4242"))
         {
             Assert.Contains("4242", Jalrobex.Pyxis.LE.Rotators.SerialNumbers);
             PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.PyxisLE, "4242");
@@ -150,6 +145,6 @@ public class DeviceTests
             PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.PyxisLE, "9999");
             Assert.Throws<InvalidConnectionStringException>(() => PyxisManager.GetRotator(0).Connected = true);
         }
-        Assert.Throws<InvalidConnectionStringException>(() => PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Port));
+        Assert.Throws<InvalidConnectionStringException>(() => PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Simulator.Port));
     }
 }

@@ -97,10 +97,10 @@ public class LibraryTests
     [InlineData(0, 90, 0, 90)]
     [InlineData(0, 270, 0, -90)]
     [InlineData(40, 180, 50, 0)]
+    [InlineData(40, 120, 30, 41.563464)]
     public void ParallacticAngleOnKnownPositions(double latitude, double azimuth, double altitude, double angle)
     {
         Assert.Equal(angle, AltitudeAzimuthLibrary.FindParallacticAngle(latitude, azimuth, altitude), 6);
-        Assert.Equal(-AltitudeAzimuthLibrary.FindParallacticAngle(40, 120, 30), AltitudeAzimuthLibrary.FindParallacticAngle(40, 240, 30), 6);
     }
 
     [Fact]

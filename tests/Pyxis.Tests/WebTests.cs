@@ -36,7 +36,7 @@ public class WebTests : BunitContext
     {
         using (new Simulator("--model G3 --tcp"))
         {
-            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Ethernet, "10.0.0.1");
+            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Ethernet, "");
             var page = Render<PyxisSettings>(p => p.Add(c => c.Index, 0));
             await Change(page.Find("input[value=PyxisLE]"), "PyxisLE");
             await Change(page.Find("input[value=Ethernet]"), "Ethernet");
@@ -125,9 +125,9 @@ public class WebTests : BunitContext
     [Fact]
     public async Task G1PageSavesTheStepTimeAndCancelGoesBack()
     {
-        using (new Simulator("--model G1 --serial " + DeviceTests.Port))
+        using (new Simulator("--model G1 --serial " + Simulator.Port))
         {
-            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, DeviceTests.Port);
+            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Simulator.Port);
             var page = Render<PyxisG1>(p => p.Add(c => c.RotatorID, 0));
             Assert.Contains("Pyxis 2\"", page.Markup);
             await Change(page.FindAll("input[type=number]")[1], "9");
@@ -142,7 +142,7 @@ public class WebTests : BunitContext
     [Fact]
     public async Task LEPageSavesTheZeroOffsetInStepsAndResets()
     {
-        using (new Simulator("--model LE --serial " + DeviceTests.Port + " --serial-number 4242"))
+        using (new Simulator("--model LE --serial " + Simulator.Port + " --serial-number 4242"))
         {
             PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.PyxisLE, "4242");
             var page = Render<PyxisLE>(p => p.Add(c => c.RotatorID, 0));

@@ -8,6 +8,11 @@ using System.Linq;
 /// </summary>
 public sealed class Simulator : IDisposable
 {
+    /// <summary>
+    /// The serial port the simulator links its pseudo-terminal at; tests/run makes it visible to .NET's SerialPort.
+    /// </summary>
+    public const string Port = "/dev/ttyUSB9";
+
     private readonly Process process;
 
     static Simulator()
