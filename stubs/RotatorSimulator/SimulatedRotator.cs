@@ -139,7 +139,7 @@ namespace RotatorSimulator
                         case Protocol.Set:
                             int colon = argument.IndexOf(": ");
                             string key = colon < 0 ? argument : argument.Substring(0, colon);
-                            if (!settings.ContainsKey(key))
+                            if (colon < 0 || !settings.ContainsKey(key))
                                 throw new ArgumentException(key + " cannot be set");
                             settings[key] = argument.Substring(colon + 2);
                             if (key == Protocol.Reverse)

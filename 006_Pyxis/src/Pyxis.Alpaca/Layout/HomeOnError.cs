@@ -20,6 +20,9 @@ namespace Pyxis.Alpaca.Layout
 
         protected override Task OnErrorAsync(Exception exception)
         {
+            // A page that failed once may fail again before the user is home: one toast is enough.
+            if (CurrentException != null)
+                return Task.CompletedTask;
             ToastService.ShowError(exception.Message);
             NavigationManager.NavigateTo("/");
             return Task.CompletedTask;
