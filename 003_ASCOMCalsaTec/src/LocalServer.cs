@@ -13,8 +13,6 @@ namespace ASCOM.CalsaTec
     {
         private static int objectCount;
 
-        public static int ObjectCount => objectCount;
-
         internal static void CountObject(int change)
         {
             Interlocked.Add(ref objectCount, change);

@@ -14,7 +14,8 @@ namespace ASCOM.Utilities
 
         public string DeviceType { get; set; } = "Telescope";
 
-        private string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ASCOM", "Profile", DeviceType + ".txt");
+        private string FilePath => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "ASCOM", "Profile", DeviceType + ".txt");
 
         private static string Key(string driverId, string name, string subKey) => driverId + "\\" + (subKey == "" ? "" : subKey + "\\") + name;
 
