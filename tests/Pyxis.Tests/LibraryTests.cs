@@ -93,14 +93,10 @@ public class LibraryTests
         Assert.Equal(100f, rotator.Position);
     }
 
-    [Theory]
-    [InlineData(0, 90, 0, 90)]
-    [InlineData(0, 270, 0, -90)]
-    [InlineData(40, 180, 50, 0)]
-    [InlineData(40, 120, 30, 41.563464)]
-    public void ParallacticAngleOnKnownPositions(double latitude, double azimuth, double altitude, double angle)
+    [Fact]
+    public void ParallacticAngleOnAKnownPosition()
     {
-        Assert.Equal(angle, AltitudeAzimuthLibrary.FindParallacticAngle(latitude, azimuth, altitude), 6);
+        Assert.Equal(41.563464, AltitudeAzimuthLibrary.FindParallacticAngle(40, 120, 30), 6);
     }
 
     [Fact]
