@@ -45,7 +45,9 @@ namespace Jalrobex.Interfaces
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                     return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-                return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                // DoNotVerify: the folder may not exist yet (the settings file makes it), and without it the
+                // path would come back empty and the settings would go to the working directory.
+                return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
             }
         }
     }

@@ -55,6 +55,22 @@ public class LibraryTests
         Assert.Equal(12.5f, second.Settings.Number);
     }
 
+    [Fact]
+    public void SettingsGoUnderTheUsersFolderEvenBeforeItExists()
+    {
+        string before = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+        try
+        {
+            Assert.StartsWith(folder, SettingsPaths.GetSettingsFilePathRotatorNew(Guid.Empty, 0));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", before);
+        }
+    }
+
     [DriverName("name"), Description("description"), DriverInfo("info"), DriverVersion("ignored"), FriendlyName("friendly"), DriverGuid("0f8fad5b-d9cb-469f-a165-70867728950e")]
     private class Tagged { }
 
