@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using EvvoMex.Utilities;
 using Jalrobex.Interfaces;
 using Jalrobex.Pyxis;
 
@@ -14,6 +15,22 @@ namespace Pyxis.DeviceManager
     public static class G3Discovery
     {
         public static List<IPAddress> FoundPyxisG3s { get; private set; } = new List<IPAddress>();
+
+        /// <summary>
+        /// The first use of the class searches, so the G3s are listed without a Refresh. A search that fails
+        /// leaves the list empty.
+        /// </summary>
+        static G3Discovery()
+        {
+            try
+            {
+                Search();
+            }
+            catch (Exception ex)
+            {
+                LogProvider.Log.LogMessage(ex);
+            }
+        }
 
         /// <summary>
         /// Sends the request and gathers the answers that come within half a second. The request goes to

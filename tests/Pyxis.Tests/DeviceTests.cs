@@ -38,7 +38,6 @@ public class DeviceTests
     {
         using (new Simulator("--model G3 --tcp"))
         {
-            G3Discovery.Search();
             Assert.Contains(IPAddress.Loopback, G3Discovery.FoundPyxisG3s);
             PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Ethernet, "127.0.0.1");
             var rotator = (Jalrobex.Pyxis.G3.Rotator)PyxisManager.GetRotator(0);

@@ -40,8 +40,6 @@ public class WebTests : BunitContext
             var page = Render<PyxisSettings>(p => p.Add(c => c.Index, 0));
             await Change(page.Find("input[value=PyxisLE]"), "PyxisLE");
             await Change(page.Find("input[value=Ethernet]"), "Ethernet");
-            await Click(page.Find("#refresh"));
-            await Change(page.FindAll("select")[1], "127.0.0.1");
             await Click(page.Find("button"));
             page.WaitForAssertion(() => Assert.Contains("background-color:red", page.Find("#circle").GetAttribute("style")), Patience);
             Assert.Equal("127.0.0.1", PyxisManager.GetRotator(0).ConnectionString);
