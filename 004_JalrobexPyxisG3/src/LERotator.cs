@@ -59,7 +59,7 @@ namespace Jalrobex.Pyxis.LE
     public static class Rotators
     {
         /// <summary>
-        /// Serial number of the LE on each port; a port this program holds open keeps the number it had.
+        /// Serial number of the LE on each port; a port in use by another channel keeps the number it had.
         /// </summary>
         private static readonly Dictionary<string, string> found = new Dictionary<string, string>();
 
@@ -72,12 +72,12 @@ namespace Jalrobex.Pyxis.LE
                     var ports = SerialPort.GetPortNames();
                     foreach (var port in found.Keys.Except(ports).ToList())
                         found.Remove(port);
-                    foreach (var port in ports.Where(p => !SerialCommunicationChannel.IsInUse(p)))
+                    foreach (var port in ports)
                     {
-                        var answer = DeviceLink.Probe(port, Protocol.Model, Protocol.SerialNumber);
+                        var answer = DeviceLink.Probe(port, false, Protocol.Model, Protocol.SerialNumber);
                         if (answer?[0] == PyxisModels.PyxisLE.ToString())
                             found[port] = answer[1];
-                        else
+                        else if (!SerialCommunicationChannel.IsInUse(port))
                             found.Remove(port);
                     }
                     return found.Values.ToList();

@@ -102,11 +102,11 @@ namespace Jalrobex.Pyxis
         /// <summary>
         /// The values of the given keys from the device on a serial port, or null when none answers there.
         /// </summary>
-        internal static string[] Probe(string portName, params string[] keys)
+        internal static string[] Probe(string portName, bool waitForPort, params string[] keys)
         {
             try
             {
-                using (var link = new DeviceLink(new SerialCommunicationChannel(portName)))
+                using (var link = new DeviceLink(new SerialCommunicationChannel(portName, waitForPort)))
                     return keys.Select(link.Get).ToArray();
             }
             catch (Exception)

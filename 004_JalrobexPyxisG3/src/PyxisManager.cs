@@ -152,7 +152,7 @@ namespace Pyxis.DeviceManager
                     return new Jalrobex.Pyxis.LE.Rotator();
                 case ConnectionTypes.Serial:
                     // The device on the port tells whether it is a G1 or a G3.
-                    string model = string.IsNullOrEmpty(connectionString) ? null : DeviceLink.Probe(connectionString, Protocol.Model)?[0];
+                    string model = string.IsNullOrEmpty(connectionString) ? null : DeviceLink.Probe(connectionString, true, Protocol.Model)?[0];
                     if (model == null && deviceMustAnswer)
                         throw new InvalidConnectionStringException("No Pyxis rotator answers on " + connectionString + ".");
                     if (model == PyxisModels.PyxisG3.ToString())

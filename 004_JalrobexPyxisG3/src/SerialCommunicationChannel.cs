@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using EvvoMex.Utilities;
@@ -14,14 +15,20 @@ namespace Jalrobex.Pyxis
     {
         private static readonly HashSet<string> portsInUse = new HashSet<string>();
         private readonly SerialPort port;
+        private readonly bool waitForPort;
+        private Thread reader;
+        private volatile bool closing;
 
-        public SerialCommunicationChannel(string portName)
+        /// <param name="waitForPort">Whether Open waits while another channel of this program has the port,
+        /// or fails at once.</param>
+        public SerialCommunicationChannel(string portName, bool waitForPort = true)
         {
             port = new SerialPort(portName, 115200) { NewLine = "\n", ReadTimeout = 500 };
+            this.waitForPort = waitForPort;
         }
 
         /// <summary>
-        /// True while a channel of this program holds the port open.
+        /// True while a channel of this program has the port, from before it opens until its reading has ended.
         /// </summary>
         internal static bool IsInUse(string portName)
         {
@@ -35,15 +42,30 @@ namespace Jalrobex.Pyxis
 
         public void Open()
         {
-            port.Open();
             lock (portsInUse)
+            {
+                while (portsInUse.Contains(port.PortName))
+                    if (!waitForPort || !Monitor.Wait(portsInUse, 5 * Protocol.ReplyTimeout))
+                        throw new IOException(port.PortName + " is in use.");
                 portsInUse.Add(port.PortName);
-            new Thread(ReadLines) { IsBackground = true }.Start();
+            }
+            try
+            {
+                port.Open();
+            }
+            catch
+            {
+                Release();
+                throw;
+            }
+            closing = false;
+            reader = new Thread(ReadLines) { IsBackground = true };
+            reader.Start();
         }
 
         private void ReadLines()
         {
-            while (port.IsOpen)
+            while (!closing)
             {
                 try
                 {
@@ -54,9 +76,8 @@ namespace Jalrobex.Pyxis
                 }
                 catch (Exception ex)
                 {
-                    // Closing the port ends a pending read with an error; anything else is logged.
-                    if (port.IsOpen)
-                        LogProvider.Log.LogMessage(ex);
+                    // A port that fails, such as a cable pulled out, ends the reading.
+                    LogProvider.Log.LogMessage(ex);
                     return;
                 }
             }
@@ -66,9 +87,20 @@ namespace Jalrobex.Pyxis
         {
             if (!port.IsOpen)
                 return;
-            lock (portsInUse)
-                portsInUse.Remove(port.PortName);
+            // The reading ends before the port is let go: a channel opened next may get the same handle.
+            closing = true;
+            reader.Join();
             port.Close();
+            Release();
+        }
+
+        private void Release()
+        {
+            lock (portsInUse)
+            {
+                portsInUse.Remove(port.PortName);
+                Monitor.PulseAll(portsInUse);
+            }
         }
 
         public void Send(string txData)

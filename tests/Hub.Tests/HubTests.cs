@@ -165,6 +165,30 @@ public class HubTests
         }
     }
 
+    [Fact]
+    public void HubWindowConnectsAG1OverSerialAndSavesItsParkPosition()
+    {
+        using (new Simulator("--model G1 --serial " + Simulator.Port))
+        using (var window = new InterfaceSetup(0))
+        {
+            window.Show();
+            var setup = (PyxisSetupControl)window.Controls[0];
+            Find<RadioButton>(setup, "radioButtonSerial").Checked = true;
+            Find<ComboBox>(setup, "comboBoxSerial").SelectedItem = Simulator.Port;
+            // A failed connect shows its error in a box: closing it lets the test fail rather than wait.
+            Answer("", "OK");
+            setup.ButtonConnect_Click(null, EventArgs.Empty);
+            var rotator = (Jalrobex.Pyxis.G1.Rotator)PyxisManager.GetRotator(0);
+            Assert.True(rotator.Connected);
+            var settings = (PyxisG1Control)Find<Panel>(setup, "panelSettings").Controls[0];
+            Assert.Contains(settings.Controls[0].Controls.OfType<Label>(), label => label.Text == "G1-2.1.0");
+            settings.Controls[0].Controls.OfType<NumericUpDown>().First().Value = 77.25m;
+            Find<Button>(settings, "buttonSave").PerformClick();
+            Assert.Equal(77.25f, rotator.ParkPosition);
+            rotator.Connected = false;
+        }
+    }
+
     /// <summary>
     /// Presses the given button of the next message box with the given title, as a user would.
     /// </summary>

@@ -127,6 +127,32 @@ public class DeviceTests
     }
 
     [Fact]
+    public void SerialConnectsWhileTheLEListIsReadOnAnotherThread()
+    {
+        using (new Simulator("--model G1 --serial " + Simulator.Port))
+        {
+            bool reading = true;
+            var scan = new Thread(() => { while (Volatile.Read(ref reading)) _ = Jalrobex.Pyxis.LE.Rotators.SerialNumbers; });
+            scan.Start();
+            try
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Serial, Simulator.Port);
+                    PyxisManager.GetRotator(0).Connected = true;
+                    Assert.Equal(PyxisModels.PyxisG1, PyxisManager.GetRotator(0).Model);
+                    PyxisManager.GetRotator(0).Connected = false;
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref reading, false);
+                scan.Join();
+            }
+        }
+    }
+
+    [Fact]
     public void LEIsFoundBySerialNumberOnTheSerialPorts()
     {
         using (new Simulator("--model LE --serial " + Simulator.Port + " --serial-number 4242"))
