@@ -80,8 +80,8 @@ namespace AltAzEngine
 
         public bool CorrectForSlews { get; set; } = true;
 
-        private TimeSpan NextLatitudeUpdateTime = DateTime.Now.TimeOfDay;
-        private TimeSpan NextRotatorUpdateTime = DateTime.Now.TimeOfDay;
+        private DateTime NextLatitudeUpdateTime = DateTime.UtcNow;
+        private DateTime NextRotatorUpdateTime = DateTime.UtcNow;
 
         private bool RotatorConnected;
 
@@ -153,7 +153,7 @@ namespace AltAzEngine
             {
                 if (UsePWCalculation && IsPW4)
                 {
-                    return (float)PWDataCache.OffsetFA;
+                    return (float)((ReverseDerotation ? -1.0 : 1.0) * PWDataCache.OffsetFA);
                 }
                 else
                 {
@@ -345,7 +345,7 @@ namespace AltAzEngine
                         {
                             PWDataCache = new PWData(fieldAngle, rate);
                         }
-                        return (float)PWDataCache.OffsetFA;
+                        return (float)(reverseController * PWDataCache.OffsetFA);
                     }
                     catch (Exception e)
                     {
@@ -398,14 +398,13 @@ namespace AltAzEngine
         {
             get 
             {
-                // The time-of-day comparison can misbehave around midnight: an update scheduled
-                // just before midnight is not due again until the time of day passes it on the
-                // next day.
-                if (DateTime.Now.TimeOfDay > NextLatitudeUpdateTime)
+                // UTC date and time, so an update scheduled just before midnight or a clock
+                // change is still due 500 ms later.
+                if (DateTime.UtcNow > NextLatitudeUpdateTime)
                 {
                     try
                     {
-                        NextLatitudeUpdateTime = DateTime.Now.TimeOfDay.Add(new TimeSpan(0, 0, 0, 0, 500));
+                        NextLatitudeUpdateTime = DateTime.UtcNow.Add(new TimeSpan(0, 0, 0, 0, 500));
                         CachedLatitude = Telescope.SiteLatitude;
                     }
                     catch
@@ -483,11 +482,11 @@ namespace AltAzEngine
         {
             get
             {
-                if (DateTime.Now.TimeOfDay > NextRotatorUpdateTime)
+                if (DateTime.UtcNow > NextRotatorUpdateTime)
                 {
                     try
                     {
-                        NextRotatorUpdateTime = DateTime.Now.TimeOfDay.Add(new TimeSpan(0, 0, 0, 0, 250));
+                        NextRotatorUpdateTime = DateTime.UtcNow.Add(new TimeSpan(0, 0, 0, 0, 250));
                         RotatorConnected = Rotator.Connected;
                     }
                     catch
