@@ -72,6 +72,7 @@ namespace ASCOM.CalsaTec
             PowerLight.BackColor = System.Drawing.Color.Red;
             buttonConnect.Enabled = false;
             buttonDisconnect.Enabled = true;
+            foreach (Control control in panelSettings.Controls.Cast<Control>().ToArray()) control.Dispose();
             panelSettings.Controls.Clear();
             buttonSleep.Enabled = false;
             buttonWake.Enabled = false;
@@ -95,6 +96,7 @@ namespace ASCOM.CalsaTec
         {
             try
             {
+                foreach (Control control in panelSettings.Controls.Cast<Control>().ToArray()) control.Dispose();
                 panelSettings.Controls.Clear();
                 PowerLight.BackColor = System.Drawing.Color.Gray;
                 buttonConnect.Enabled = true;
@@ -230,7 +232,7 @@ namespace ASCOM.CalsaTec
             }
             catch (Exception e)
             {
-                throw new System.AccessViolationException("Disconnection Error", e);
+                MessageBox.Show(e.Message, "Disconnection Error");
             }
         }
 

@@ -194,6 +194,7 @@ namespace ASCOM.CalsaTec
                 // Disconnect errors are ignored so the telescope can still be replaced even if the
                 // old driver fails.
                 try { Telescopes[instanceID].Connected = false; } catch { }
+                (Telescopes[instanceID] as IDisposable)?.Dispose();
                 Telescopes.Remove(instanceID);
                 Telescopes.Add(instanceID, new Telescope(TelescopeProgID(instanceID)) as ITelescopeV3);
             }

@@ -79,6 +79,7 @@ public class HubTests
             var first = ConnectG3();
             var second = new Rotator(0) { Connected = true };
             first.Connected = false;
+            first.Dispose();
             Assert.False(first.Connected);
             Assert.True(second.Connected);
             Assert.Equal(0, second.Position, 1);

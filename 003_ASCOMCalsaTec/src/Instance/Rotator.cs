@@ -24,11 +24,10 @@ namespace ASCOM.CalsaTec.Instance
         private readonly Guid clientId; // unique identifier for the client
 
         /// <summary>
-        /// Shared by Move, MoveAbsolute, Halt and IsMoving, and only used in alt-az mode. The
-        /// stopwatch starts at construction, so the window has already expired before any move is
-        /// made.
+        /// Shared by Move, MoveAbsolute, Halt and IsMoving, and only used in alt-az mode. It is
+        /// marked complete at construction, so no window is open before any move is made.
         /// </summary>
-        private readonly TransactionTimeoutLock IsMovingLock = new TransactionTimeoutLock(3000);
+        private readonly TransactionTimeoutLock IsMovingLock = new TransactionTimeoutLock(3000) { Complete = true };
 
         /// <summary>
         /// Looked up again on every access, so each call uses whatever connection manager is
@@ -142,9 +141,10 @@ namespace ASCOM.CalsaTec.Instance
             try
             {
                 manager.DisconnectClient(clientId);
-                // Disposes the shared device object after dropping this client, which also affects
-                // other clients using the same InstanceID.
-                myRotator.Dispose();
+                // Disposes the shared device object only once no other client of this InstanceID
+                // keeps it connected.
+                if (!myRotator.Connected)
+                    myRotator.Dispose();
             }
             catch { throw; }
         }
