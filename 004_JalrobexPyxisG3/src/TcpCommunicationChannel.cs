@@ -10,6 +10,8 @@ namespace Jalrobex.Pyxis.G3
         internal Socket Socket;
         internal TcpDeviceEndpoint endpoint;
         private bool disposed = false;
+        // The text after the last line ending received so far, completed by the next read.
+        private readonly StringBuilder partialLine = new StringBuilder();
 
         public TcpCommunicationChannel(DeviceEndpoint deviceEndpoint)
         {
@@ -93,8 +95,12 @@ namespace Jalrobex.Pyxis.G3
                 var rxBytes = rxState.rxSocket.EndReceive(asyncResult);
                 if (rxBytes > 0)
                 {
-                    // Each read of up to 1024 bytes is decoded and split into lines on its own.
-                    var rxData = Encoding.ASCII.GetString(rxState.buffer, 0, rxBytes).ToCollectionOfLines(LineEndings);
+                    // Each read of up to 1024 bytes is decoded and added to what is left of the last
+                    // one; only the text up to the last line ending is split into lines.
+                    var text = partialLine.Append(Encoding.ASCII.GetString(rxState.buffer, 0, rxBytes)).ToString();
+                    int complete = text.LastIndexOfAny(new[] { '\r', '\n' }) + 1;
+                    partialLine.Remove(0, complete);
+                    var rxData = text.Substring(0, complete).ToCollectionOfLines(LineEndings);
                     var args = new DataReceivedEventArgs(rxData);
                     DataReceived?.Invoke(this, args);
                     // start a new receiving state object

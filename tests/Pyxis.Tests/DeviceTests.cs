@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Loader;
+using System.Text;
 using System.Threading;
 using EvvoMex.Utilities;
 using Jalrobex.Interfaces;
@@ -93,6 +95,43 @@ public class DeviceTests
         finally
         {
             silent.Stop();
+        }
+    }
+
+    [Fact]
+    public void AnAnswerSplitAcrossReadsIsJoinedAndAHangUpDisconnects()
+    {
+        var device = new TcpListener(IPAddress.Loopback, Protocol.TcpPort);
+        device.Start();
+        try
+        {
+            // A thread of its own: the pool's threads deliver what the channel receives.
+            var answer = new Thread(() =>
+            {
+                using (var client = device.AcceptTcpClient())
+                {
+                    client.NoDelay = true;
+                    var stream = client.GetStream();
+                    new StreamReader(stream).ReadLine();
+                    stream.Write(Encoding.ASCII.GetBytes("Mod"));
+                    Thread.Sleep(200);
+                    stream.Write(Encoding.ASCII.GetBytes("el: PyxisG3\nOK\n"));
+                    Thread.Sleep(200);
+                }
+            });
+            answer.Start();
+            PyxisManager.UpdateRotatorTypeAndConnection(0, ConnectionTypes.Ethernet, "127.0.0.1");
+            var rotator = PyxisManager.GetRotator(0);
+            rotator.Connected = true;
+            answer.Join();
+            var clock = Stopwatch.StartNew();
+            while (rotator.Connected && clock.ElapsedMilliseconds < 5000)
+                Thread.Sleep(50);
+            Assert.False(rotator.Connected);
+        }
+        finally
+        {
+            device.Stop();
         }
     }
 
