@@ -269,8 +269,8 @@ namespace Pyxis.Alpaca.Pages
             builder.AddAttribute(65, "class", "grid-item-left");
             builder.OpenElement(66, "input");
             builder.AddAttribute(67, "type", "number");
-            builder.AddAttribute(68, "id", "parkposition");
-            builder.AddAttribute(69, "name", "parkposition");
+            builder.AddAttribute(68, "id", "steptime");
+            builder.AddAttribute(69, "name", "steptime");
             builder.AddAttribute(70, "class", "number-narrow");
             // Limits of 2 to 12 apply in the browser only. Save passes the value straight to the
             // device.

@@ -31,18 +31,25 @@ namespace Pyxis.Alpaca.Pages
         }
         public string GetSetting(string key)
         {
-            if (!settings.ContainsKey(key))
-                return string.Empty;
-            return settings[key];
+            // The refresh timer's thread and the page's thread both use the dictionary.
+            lock (settings)
+            {
+                if (!settings.ContainsKey(key))
+                    return string.Empty;
+                return settings[key];
+            }
         }
         public void SetSetting(string key, string value)
         {
-            if (!settings.ContainsKey(key))
+            lock (settings)
             {
-                settings.Add(key, value);
+                if (!settings.ContainsKey(key))
+                {
+                    settings.Add(key, value);
+                }
+                else
+                    settings[key] = value;
             }
-            else
-                settings[key] = value;
         }
         public string ConnectionString
         {

@@ -345,11 +345,15 @@ namespace Pyxis.Alpaca.Pages
         /// </summary>
         public float GetMoveValue(string key)
         {
-            if (!settings.ContainsKey(key + Index.ToString()))
+            // Connect writes from a pool thread while renders read.
+            lock (settings)
             {
-                return 15;
+                if (!settings.ContainsKey(key + Index.ToString()))
+                {
+                    return 15;
+                }
+                return settings[key + Index.ToString()];
             }
-            return settings[key + Index.ToString()];
         }
         /// <summary>
         /// Adds the key on first write and overwrites it afterwards. Either way, a later
@@ -357,12 +361,15 @@ namespace Pyxis.Alpaca.Pages
         /// </summary>
         public void SetMoveValue(string key, float value)
         {
-            if (!settings.ContainsKey(key + Index.ToString()))
+            lock (settings)
             {
-                settings.Add(key + Index.ToString(), value);
-                return;
+                if (!settings.ContainsKey(key + Index.ToString()))
+                {
+                    settings.Add(key + Index.ToString(), value);
+                    return;
+                }
+                settings[key + Index.ToString()] = value;
             }
-            settings[key + Index.ToString()] = value;
         }
 
         /// <summary>
