@@ -89,8 +89,7 @@ namespace AltAzEngine
         {
             GetPyxis = getPyxis;
             GetTelescope = getTelescope;
-            ThreadStart ts = new ThreadStart(DerotationThreadWorker);
-            derotationThread = new Thread(ts);
+            derotationThread = new Thread(DerotationThreadWorker);
             // Background thread, so it does not keep the process alive. The loop has no exit
             // condition of its own.
             derotationThread.IsBackground = true;
@@ -451,7 +450,7 @@ namespace AltAzEngine
                 if (Telescope != null && Telescope.Connected)
                 {
                     return true;
-                };
+                }
             }
             catch (Exception e)
             {
@@ -469,7 +468,7 @@ namespace AltAzEngine
                 if (Rotator != null && LastRotatorConnected)
                 {
                     return true;
-                };
+                }
             }
             catch (Exception e)
             {

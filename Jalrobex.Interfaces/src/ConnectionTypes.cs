@@ -1,8 +1,5 @@
 namespace Jalrobex.Interfaces
 {
-    /// <summary>
-    /// Declared in ConnectionMode.cs but named ConnectionTypes.
-    /// </summary>
     public enum ConnectionTypes 
     { 
         Serial, 
