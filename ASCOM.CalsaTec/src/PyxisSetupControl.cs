@@ -63,7 +63,10 @@ namespace ASCOM.CalsaTec
             timerUpdateStatus.Stop();
         }
 
-        internal Jalrobex.Interfaces.IPyxis myRotator => ((Func<Jalrobex.Interfaces.IPyxis>)(() => { try { return Pyxis.DeviceManager.PyxisManager.GetRotator(InstanceID); } catch { return null; } }))();
+        internal Jalrobex.Interfaces.IPyxis myRotator
+        {
+            get { try { return Pyxis.DeviceManager.PyxisManager.GetRotator(InstanceID); } catch { return null; } }
+        }
 
         public virtual void PreformDeviceUpdate() { }
 
@@ -251,7 +254,7 @@ namespace ASCOM.CalsaTec
                     radioButtonSerial.Checked = true;
                     break;
                 case Jalrobex.Interfaces.PyxisModels.PyxisG3:
-                    if (((myRotator as Jalrobex.Pyxis.G3.Rotator).ConnectionMode == Jalrobex.Interfaces.ConnectionTypes.Ethernet))
+                    if (myRotator.ConnectionMode == Jalrobex.Interfaces.ConnectionTypes.Ethernet)
                     {
                         radioButtonEthernet.Checked = true;
                     }

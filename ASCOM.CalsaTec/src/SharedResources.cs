@@ -182,7 +182,7 @@ namespace ASCOM.CalsaTec
         internal static ITelescopeV3 GetTelescope(int instanceID)
         {
             if (!Telescopes.ContainsKey(instanceID))
-                Telescopes.Add(instanceID, new Telescope(TelescopeProgID(instanceID)) as ITelescopeV3);
+                Telescopes.Add(instanceID, new Telescope(TelescopeProgID(instanceID)));
             return Telescopes[instanceID];
         }
         internal static void ChangeTelescope(int instanceID)
@@ -196,7 +196,7 @@ namespace ASCOM.CalsaTec
                 try { Telescopes[instanceID].Connected = false; } catch { }
                 (Telescopes[instanceID] as IDisposable)?.Dispose();
                 Telescopes.Remove(instanceID);
-                Telescopes.Add(instanceID, new Telescope(TelescopeProgID(instanceID)) as ITelescopeV3);
+                Telescopes.Add(instanceID, new Telescope(TelescopeProgID(instanceID)));
             }
         }
         internal static void DisposeAll()

@@ -89,11 +89,9 @@ namespace ASCOM.CalsaTec.Instance
                     // These names are handled here; any other action name is passed on to the
                     // device.
                     case "IsHomed":
-                        var homed = myRotator.IsHomed;
-                        return homed.ToString();
+                        return myRotator.IsHomed.ToString();
                     case "IsHoming":
-                        var homing = myRotator.IsHoming;
-                        return homing.ToString();
+                        return myRotator.IsHoming.ToString();
                     case "Home":
                         myRotator.Home();
                         return string.Empty;
@@ -175,7 +173,7 @@ namespace ASCOM.CalsaTec.Instance
                     // In alt-az mode the relative move becomes an absolute target for derotation
                     // tracking, measured from the corrected Position rather than the mechanical
                     // one. The sum is not wrapped, so it can fall outside 0..360.
-                    SharedResources.AltAzCores(InstanceID).MoveRotator((Single)(deltaDegrees + Position));
+                    SharedResources.AltAzCores(InstanceID).MoveRotator(deltaDegrees + Position);
                     // Restarts the 3 s window so IsMoving reports true until tracking has picked
                     // up the new target.
                     IsMovingLock.Reset();
@@ -193,7 +191,7 @@ namespace ASCOM.CalsaTec.Instance
                 AssertConnected();
                 // Adding 36000 before the modulo keeps the result non-negative for demands down to
                 // -36000; e.g. -90 becomes 35910 % 360 = 270, and 450 becomes 90.
-                position = (Single)((position + 36000) % 360); // Correct in the event that the demand position is out of range.
+                position = (position + 36000) % 360; // Correct in the event that the demand position is out of range.
                 if (SharedResources.AltAzMode(InstanceID))
                 {
                     SharedResources.AltAzCores(InstanceID).MoveRotator(position);
@@ -214,7 +212,7 @@ namespace ASCOM.CalsaTec.Instance
         {
             // Same wrap as MoveAbsolute. This skips the connection check and alt-az routing and
             // always drives the device directly.
-            Position = (Single)((Position + 36000) % 360);
+            Position = (Position + 36000) % 360;
             myRotator.MoveMechanical(Position);
         }
 
@@ -275,7 +273,7 @@ namespace ASCOM.CalsaTec.Instance
         /// <summary>
         /// Copies into a new list, so callers cannot change the device's own collection.
         /// </summary>
-        public ArrayList SupportedActions { get { return new ArrayList(myRotator.SupportedActions as ICollection); } }
+        public ArrayList SupportedActions { get { return new ArrayList(myRotator.SupportedActions); } }
 
         public bool CanReverse => myRotator.CanReverse;
 
