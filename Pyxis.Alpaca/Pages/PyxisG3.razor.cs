@@ -279,11 +279,11 @@ namespace Pyxis.Alpaca.Pages
                 if (RotatorConnected)
                 {
                     BacklashCompensationEnabled = Rotator.BacklashEnabled;
-                    BacklashSteps = (int)Rotator.BacklashSteps;
+                    BacklashSteps = Rotator.BacklashSteps;
                     Reverse = Rotator.Reverse;
                     HomeOnStart = Rotator.HomeOnStart;
                     ParkPosition = Rotator.ParkPosition;
-                    LEDBrightnes = (int)Rotator.LEDBrightness;
+                    LEDBrightnes = Rotator.LEDBrightness;
                 }
 
                 StateHasChanged();

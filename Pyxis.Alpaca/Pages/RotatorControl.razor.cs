@@ -469,8 +469,7 @@ namespace Pyxis.Alpaca.Pages
                     {
                         if (Rotator.IsHomed)
                         {
-                            float pos = Rotator.Position;
-                            return pos.ToString("000.000");
+                            return Rotator.Position.ToString("000.000");
                         }
                         else
                         {
@@ -505,8 +504,7 @@ namespace Pyxis.Alpaca.Pages
                     {
                         if (Rotator.IsHomed)
                         {
-                            float pos = Rotator.MechanicalPosition;
-                            return pos.ToString("000.000");
+                            return Rotator.MechanicalPosition.ToString("000.000");
                         }
                         else
                         {
@@ -661,11 +659,7 @@ namespace Pyxis.Alpaca.Pages
             {
                 if (Connected)
                 {
-                    float val = MoveAmount;
-                    // The added zero leaves the value unchanged; the target goes to MoveAbsolute
-                    // as entered.
-                    val += 0;
-                    Rotator.MoveAbsolute(val);
+                    Rotator.MoveAbsolute(MoveAmount);
                 }
             }
             catch (Exception e)
@@ -685,9 +679,7 @@ namespace Pyxis.Alpaca.Pages
             {
                 if (Connected)
                 {
-                    float val = MoveAmount;
-                    val += 0;
-                    Rotator.Sync(val);
+                    Rotator.Sync(MoveAmount);
                 }
             }
             catch (Exception e)
@@ -705,9 +697,7 @@ namespace Pyxis.Alpaca.Pages
             {
                 if (Connected)
                 {
-                    float val = Rotator.MechanicalPosition;
-                    val += 0;
-                    Rotator.Sync(val);
+                    Rotator.Sync(Rotator.MechanicalPosition);
                 }
             }
             catch (Exception e)
